@@ -1,0 +1,8 @@
+namespace Dalriria.Core
+{
+    public enum JSPostUploadAction
+    {
+        CopyURLAfterUpload,
+        OpenURLAfterUpload
+    }
+}

@@ -1,0 +1,7 @@
+namespace Dalriria.Core
+{
+    public enum StepsCompletedFunctions
+    {
+        FilesDropped
+    }
+}
