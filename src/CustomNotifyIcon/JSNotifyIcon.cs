@@ -10,8 +10,8 @@ namespace Dalriria.CustomNotifyIcon
     using Forms = System.Windows.Forms;
 
     /// <summary>
-    /// The tray icon, made able to take drops: while a button is held over the icon, a window that
-    /// is almost transparent is laid over it, so that a drag lands on that window.
+    /// The tray icon, made able to take drops: while a button pressed off the icon is held over
+    /// it, a window that is almost transparent is laid over it, so that a drag lands on that window.
     /// </summary>
     public class JSNotifyIcon : IDisposable
     {
