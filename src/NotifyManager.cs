@@ -19,6 +19,7 @@ namespace Dalriria
     using System.Windows;
     using System.Windows.Forms;
     using System.Windows.Input;
+    using System.Windows.Media.Imaging;
     using System.Windows.Threading;
     using MessageBox = System.Windows.MessageBox;
     using Timer = System.Timers.Timer;
@@ -154,6 +155,12 @@ namespace Dalriria
                 // Shows the "done" icon for 4000 ms and then restores the state icon in
                 // timer_Tick. The timer is a System.Timers.Timer, so Elapsed runs on a thread-pool
                 // thread, not the UI thread.
+                // An earlier timer that has not fired yet is stopped, so that it does not go on
+                // firing every 4000 ms once the field no longer holds it.
+                if (doneIconTimer != null)
+                {
+                    doneIconTimer.Stop();
+                }
                 doneIconTimer = new Timer();
                 doneIconTimer.Elapsed += timer_Tick;
                 doneIconTimer.Interval = 4000;
@@ -273,8 +280,8 @@ namespace Dalriria
         }
 
         /// <summary>
-        /// The dispatcher callback restores the icon only if a drag tooltip exists and is hidden,
-        /// so a drag in progress keeps the upload icon.
+        /// The dispatcher callback restores the icon if a drag tooltip exists and is hidden, then
+        /// stops the pending done-icon timer and restores the icon for the stored state.
         /// </summary>
         void timer_Tick(object sender, EventArgs e)
         {
@@ -283,17 +290,17 @@ namespace Dalriria
                 {
                     SetIconForAppState();
                 }
-            }), new object[] {});
 
-            // This block calls SetIconForAppState directly from the timer thread, not through the
-            // dispatcher.
-            if (doneIconTimer != null)
-            {
-                doneIconTimer.Stop();
-                // Clearing the field lets ReceiveMessage update the icon for state changes again.
-                doneIconTimer = null;
-                SetIconForAppState();
-            }
+                // This block runs on the dispatcher too, so the timer field and the icon are only
+                // touched on the UI thread.
+                if (doneIconTimer != null)
+                {
+                    doneIconTimer.Stop();
+                    // Clearing the field lets ReceiveMessage update the icon for state changes again.
+                    doneIconTimer = null;
+                    SetIconForAppState();
+                }
+            }), new object[] {});
         }
 
         /// <summary>
@@ -538,8 +545,15 @@ namespace Dalriria
                 // A dropped bitmap is saved as a PNG under a screenshot name and then queued for
                 // upload and deletion, just like a text note.
                 string fileName = JSHelperFuncs.GetScreenshotName(true);
-                var image = (System.Drawing.Bitmap)e.Data.GetData(System.Windows.Forms.DataFormats.Bitmap);
-                image.Save(fileName, ImageFormat.Png);
+                // WPF hands a dropped bitmap on as a BitmapSource, so it is written with WPF's PNG
+                // encoder.
+                var image = (BitmapSource)e.Data.GetData(System.Windows.Forms.DataFormats.Bitmap);
+                var encoder = new PngBitmapEncoder();
+                encoder.Frames.Add(BitmapFrame.Create(image));
+                using (Stream stream = File.Create(fileName))
+                {
+                    encoder.Save(stream);
+                }
 
                 var msg = new JSMessage(JSMessageNames.UploadFileAndDelete, fileName);
                 _messageManager.SendMessage(msg);

@@ -34,7 +34,16 @@ namespace Dalriria.CustomNotifyIcon
 
         public Icon Icon
         {
-            set { notifyicon.Icon = value; }
+            set
+            {
+                // The shell keeps its own copy, so the icon that is replaced can be released.
+                Icon previous = notifyicon.Icon;
+                notifyicon.Icon = value;
+                if (previous != null)
+                {
+                    previous.Dispose();
+                }
+            }
         }
 
         /// <summary>
