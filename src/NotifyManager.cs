@@ -11,17 +11,14 @@ namespace Dalriria
     using System.Collections.Generic;
     using System.Diagnostics;
     using System.Drawing;
-    using System.Drawing.Imaging;
     using System.IO;
     using System.Reflection;
     using System.Threading;
-    using System.Timers;
     using System.Windows;
     using System.Windows.Forms;
     using System.Windows.Input;
     using System.Windows.Media.Imaging;
     using System.Windows.Threading;
-    using MessageBox = System.Windows.MessageBox;
     using Timer = System.Timers.Timer;
     using DataFormats = System.Windows.Forms.DataFormats;
     using DragDropEffects = System.Windows.DragDropEffects;
