@@ -297,7 +297,7 @@ namespace Dalriria
                     doneIconTimer = null;
                     SetIconForAppState();
                 }
-            }), new object[] {});
+            }));
         }
 
         /// <summary>
@@ -352,7 +352,7 @@ namespace Dalriria
             {
                 Thread.Sleep(5000);
                 MouseHook.Start();
-            }), new object[] { });
+            }));
         }
 
         private static void ShowNotifyIcon()
