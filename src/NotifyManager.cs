@@ -76,7 +76,7 @@ namespace Dalriria
             // Reads the screen DPI through a non-public static property of SystemParameters. Any
             // value other than 96 switches every later icon lookup from the "small" resource
             // folder to the "big" one.
-            if ((int)typeof(SystemParameters).GetProperty("DpiX",System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null, null) 
+            if ((int)typeof(SystemParameters).GetProperty("DpiX",BindingFlags.NonPublic | BindingFlags.Static).GetValue(null, null) 
                 != 96)
             {
                 // iconPathFolder is static, so this change applies to every instance and to every
@@ -544,7 +544,7 @@ namespace Dalriria
                 string fileName = JSHelperFuncs.GetScreenshotName(true);
                 // WPF hands a dropped bitmap on as a BitmapSource, so it is written with WPF's PNG
                 // encoder.
-                var image = (BitmapSource)e.Data.GetData(System.Windows.Forms.DataFormats.Bitmap);
+                var image = (BitmapSource)e.Data.GetData(DataFormats.Bitmap);
                 var encoder = new PngBitmapEncoder();
                 encoder.Frames.Add(BitmapFrame.Create(image));
                 using (Stream stream = File.Create(fileName))
