@@ -235,11 +235,11 @@ namespace Dalriria
         {
             notifyIcon.Icon = GetNotifyIcon(getNormalIconPath());
 
-            if ((_appState.HasFlag(JSApplicationState.PublicListReceived)) &&
-                 (_appState.HasFlag(JSApplicationState.PersonalListReceived) &&
-                 (_appState.HasFlag(JSApplicationState.HaveConnectivity) &&
-                 (!_appState.HasFlag(JSApplicationState.Uploading) &&
-                 !_appState.HasFlag(JSApplicationState.CheckForUploads)))))
+            if (_appState.HasFlag(JSApplicationState.PublicListReceived) &&
+                 _appState.HasFlag(JSApplicationState.PersonalListReceived) &&
+                 _appState.HasFlag(JSApplicationState.HaveConnectivity) &&
+                 !_appState.HasFlag(JSApplicationState.Uploading) &&
+                 !_appState.HasFlag(JSApplicationState.CheckForUploads))
             {
                 notifyIcon.Text = "Dalriria " + VersionApp + "\nDrag files here to share";
                 return;
@@ -466,7 +466,7 @@ namespace Dalriria
             DragTooltip.Visibility = Visibility.Hidden;
             // A signed-in user, meaning a non-empty access token, whose "Verified" setting is
             // false gets nothing uploaded. The tooltip is still hidden first.
-            if (UserData.GetAccessToken().Length != 0 && !(bool)(UserData.GetUserSettingsForKey("Verified")))
+            if (UserData.GetAccessToken().Length != 0 && !(bool)UserData.GetUserSettingsForKey("Verified"))
             {
                 return;
             }
@@ -484,7 +484,7 @@ namespace Dalriria
                     keepSettingOnce = true;
                 }
 
-                var action = (JSPostUploadAction)(UserData.GetSettingsForKey("UploadAction"));
+                var action = (JSPostUploadAction)UserData.GetSettingsForKey("UploadAction");
                 if (keepSettingOnce)
                 {
                     if (action == JSPostUploadAction.CopyURLAfterUpload)
@@ -517,7 +517,7 @@ namespace Dalriria
                 // note file in UTF-16 and queued for upload and then deletion.
                 if (JSHelperFuncs.ValidateUrl(droptext))
                 {
-                    var action = (JSPostUploadAction)(UserData.GetSettingsForKey("UploadAction"));
+                    var action = (JSPostUploadAction)UserData.GetSettingsForKey("UploadAction");
 
                     var dic = new Dictionary<string,object>()
                     {
